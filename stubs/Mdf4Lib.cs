@@ -55,8 +55,8 @@ namespace Vector.Mdf4LibDotNet
     public class VMdf4Lib : IDisposable
     {
         /// <summary>
-        /// The licence check: refuses every customer name, serial number and key. The stand-in
-        /// ignores the last three arguments.
+        /// The licence check: refuses every customer name, serial number and key, whatever the
+        /// arguments hold.
         /// </summary>
         public ErrorCode Init(string customerName, string serialNumber, string registrationKey, object reserved, bool option1, bool option2)
         {
