@@ -42,7 +42,7 @@ namespace RENDANOR.MDF
         /// </remarks>
         internal static Assembly ResolveMdfAssembly(Object sender, ResolveEventArgs args)
         {
-            var mdf4LibAssembly = (Assembly)null;
+            Assembly mdf4LibAssembly = null;
             // Unhooks itself on the first call, so only the first failed assembly lookup in the
             // AppDomain gets this probe; later failures fall through to the default error.
             AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(ResolveMdfAssembly);
